@@ -1,0 +1,35 @@
+/*
+ * Batch formatter for the HTTP sink that writes events as newline-delimited lines instead of a
+ * single JSON array.
+ */
+using System.Collections.Generic;
+using System.IO;
+using Serilog.Sinks.Http.BatchFormatters;
+
+namespace Flex.Desktop.Common.Logging
+{
+    public class ClefBatchFormatter : BatchFormatter
+    {
+        /// <summary>
+        /// 262144 bytes is 256 KiB, passed to the base class as eventBodyLimitBytes; callers may
+        /// pass another limit or null.
+        /// </summary>
+        public ClefBatchFormatter(long? eventBodyLimitBytes = 262144L)
+            : base(eventBodyLimitBytes)
+        {
+        }
+
+        /// <summary>
+        /// Format log events in CLEF, one log entry per line
+        /// </summary>
+        /// <param name="logEvents">The events to send to the server.</param>
+        /// <param name="output">The destination Stream or TextWriter.</param>
+        public override void Format(IEnumerable<string> logEvents, TextWriter output)
+        {
+            foreach (var logEvent in logEvents)
+            {
+                output.WriteLine(logEvent);
+            }
+        }
+    }
+}
