@@ -24,6 +24,7 @@ namespace Flex.Desktop.Common
         public static void SetUpLogger(string name)
         {
             var logPath = Path.Combine(LogDataDir, name + ".log");
+            var batchFormatter = new ClefBatchFormatter(256 * 1024);
             var configuration = new LoggerConfiguration()
                 .Enrich.FromLogContext()
                 .Enrich.WithMachineName()
@@ -32,10 +33,11 @@ namespace Flex.Desktop.Common
                     bufferBaseFileName: Path.Combine(LogDataDir, "FlexLogBuffer"),
                     bufferFileSizeLimitBytes: 1048576L * 1024,
                     retainedBufferFileCountLimit: 31,
-                    batchPostingLimit: 1000,
+                    logEventLimitBytes: batchFormatter.EventBodyLimitBytes,
+                    logEventsInBatchLimit: 1000,
                     period: TimeSpan.FromSeconds(10),
                     textFormatter: new ClefEventFormatter(),
-                    batchFormatter: new ClefBatchFormatter(256 * 1024),
+                    batchFormatter: batchFormatter,
                     restrictedToMinimumLevel: Serilog.Events.LogEventLevel.Information,
                     httpClient: new AuthenticatedHttpClient())
                 .WriteTo.File(logPath,

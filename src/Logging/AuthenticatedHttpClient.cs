@@ -3,10 +3,13 @@
  * and declines to send while no one is logged in.
  */
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Configuration;
 using Serilog.Sinks.Http;
 
 namespace Flex.Desktop.Common.Logging
@@ -20,7 +23,11 @@ namespace Flex.Desktop.Common.Logging
             client = CreateHttpClient();
         }
 
-        public Task<HttpResponseMessage> PostAsync(string requestUri, HttpContent content)
+        public void Configure(IConfiguration configuration)
+        {
+        }
+
+        public Task<HttpResponseMessage> PostAsync(string requestUri, Stream contentStream, CancellationToken cancellationToken)
         {
             if (LogInService.IsLoggedIn)
             {
@@ -30,7 +37,9 @@ namespace Flex.Desktop.Common.Logging
                 client.DefaultRequestHeaders.Authorization =
                     new AuthenticationHeaderValue("Bearer", token);
 
-                return client.PostAsync(requestUri, content);
+                var content = new StreamContent(contentStream);
+                content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                return client.PostAsync(requestUri, content, cancellationToken);
             }
 
             // No request is made; the sink receives a synthetic 401 response instead.

@@ -1,0 +1,42 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Flex.Desktop.Common.Logging;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Flex.Desktop.Common.Tests
+{
+    public class LoggingTests
+    {
+        private static string[] BufferedLines() => Directory.GetFiles(Constants.LogDataDir, "FlexLogBuffer*.txt")
+            .SelectMany(f => TestSupport.ReadShared(f).Split('\n')).ToArray();
+
+        [Fact]
+        public void SetUpLogger_WritesTemplatedFileAndBuffersEnrichedClef()
+        {
+            TestSupport.EnsureLogger();
+            var marker = Guid.NewGuid().ToString("N");
+            Constants.RootLogger.ForContext("SourceContext", "Job2").Information("logged {Marker:l}", marker);
+
+            Assert.Matches(new Regex(@"\[\d\d:\d\d:\d\d Information\] Job2\r?\nlogged " + marker + @"\r?\n"), TestSupport.ReadShared(TestSupport.LogFile));
+            Assert.True(TestSupport.WaitFor(() => BufferedLines().Any(l => l.Contains(marker))));
+            var clef = JObject.Parse(BufferedLines().First(l => l.Contains(marker)));
+            Assert.Equal("flex.revit", (string)clef["ClientId"]);
+            Assert.Equal(FileVersionInfo.GetVersionInfo(typeof(Constants).Assembly.Location).FileVersion, (string)clef["V"]);
+            Assert.Equal("", (string)clef["R"]);
+            Assert.Equal(Environment.MachineName, (string)clef["MachineName"]);
+        }
+
+        [Fact]
+        public void ClefBatchFormatter_WritesOneEventALine()
+        {
+            var output = new StringWriter();
+            new ClefBatchFormatter().Format(new[] { "{\"a\":1}", "{\"b\":2}" }, output);
+
+            Assert.Equal("{\"a\":1}" + Environment.NewLine + "{\"b\":2}" + Environment.NewLine, output.ToString());
+        }
+    }
+}
