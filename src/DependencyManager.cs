@@ -30,7 +30,7 @@ namespace Flex.Desktop.Common
             try
             {
                 AssemblyFolders = AssemblyFolders.Distinct().ToList();
-                var flexDir = new DirectoryInfo((Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) ?? "").Substring(6)); // the Substring(6) strips "file:\" from the string
+                var flexDir = new DirectoryInfo(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) ?? "");
                 if (!AssemblyFolders.Contains(flexDir.FullName))
                 {
                     AssemblyFolders.Add(flexDir.FullName);

@@ -45,7 +45,7 @@ namespace Flex.Desktop.Common
         /// </value>
         public static DateTime LastChecked { get; private set; } = DateTime.MinValue;
 
-        private const string ManifestFile = "https://downloads.example/flexrevit-version.json";
+        private static readonly string ManifestFile = ConfigurationService.Configuration["VersionManifest"] ?? "https://downloads.example/flexrevit-version.json";
 
         /// <summary>
         /// Checks for update.

@@ -1,6 +1,6 @@
 /*
- * OidcClient options whose logger factory forwards to Serilog. The factory is static and shared by
- * every instance, and each constructor call registers a provider on it that writes to
+ * OidcClient options whose logger factory forwards to Serilog. Each constructor call registers a
+ * provider on the base LoggerFactory, the one OidcClient reads, that writes to
  * Constants.RootLogger with this type as the source context.
  */
 using Microsoft.Extensions.Logging;
@@ -12,14 +12,9 @@ namespace Flex.Desktop.Common.LogIn
 {
     public class FlexOidcClientOptions : IdentityModel.OidcClient.OidcClientOptions
     {
-        private static readonly ILoggerFactory loggerFactory = new LoggerFactory();
-
-        [JsonIgnore]
-        public ILoggerFactory LoggerFactory { get; } = loggerFactory;
-
         public FlexOidcClientOptions()
         {
-            loggerFactory.AddProvider(new SerilogLoggerProvider(Constants.RootLogger.ForContext<FlexOidcClientOptions>()));
+            LoggerFactory.AddProvider(new SerilogLoggerProvider(Constants.RootLogger.ForContext<FlexOidcClientOptions>()));
         }
     }
 }

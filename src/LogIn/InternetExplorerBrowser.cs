@@ -41,11 +41,11 @@ namespace Flex.Desktop.Common.LogIn
             {
                 DisableActiveXMessages(_browser);
 
-                // A case-insensitive prefix match on EndUrl marks sign-in as done. Uri.Fragment
-                // keeps its leading '#', so a redirect to EndUrl ending in '#a=b' passes '#a=b' to
-                // the callback.
+                // A case-insensitive prefix match on EndUrl marks sign-in as done. The whole
+                // redirect URL goes to the callback, as OidcClient reads the response from its
+                // query or its fragment.
                 if (args.Uri.AbsoluteUri.StartsWith(endUri, System.StringComparison.OrdinalIgnoreCase))
-                    navigationCompleted.Invoke(args.Uri.Fragment);
+                    navigationCompleted.Invoke(args.Uri.AbsoluteUri);
             };
 
             return _browser;

@@ -33,9 +33,9 @@ namespace Flex.Desktop.Common.LogIn
                 _browser.NavigationStarting += (sender, args) =>
                 {
                     // Same end check as the other browser: a case-insensitive prefix match on
-                    // EndUrl that passes the fragment with its leading '#'.
+                    // EndUrl that passes the whole redirect URL.
                     if (args.Uri.AbsoluteUri.StartsWith(endUrl, StringComparison.OrdinalIgnoreCase))
-                        navigationCompleted.Invoke(args.Uri.Fragment);
+                        navigationCompleted.Invoke(args.Uri.AbsoluteUri);
                 };
 
                 _browser.NewWindowRequested += Browser_NewWindowRequested;

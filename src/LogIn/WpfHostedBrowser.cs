@@ -2,7 +2,7 @@
  * Implements OidcClient's IBrowser by showing a modal WPF window that hosts a browser control
  * supplied by a subclass. InvokeAsync builds the window, asks CreateBrowser for the control and
  * passes it NavigationComplete. The subclass calls that when the redirect reaches EndUrl, which
- * stores the fragment and closes the dialog with success. Closing the window or pressing Escape
+ * stores the redirect URL and closes the dialog with success. Closing the window or pressing Escape
  * ends it as a cancel, and ReleaseBrowser runs in every case afterwards.
  */
 using System;
