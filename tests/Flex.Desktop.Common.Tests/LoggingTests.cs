@@ -3,7 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Flex.Desktop.Common.LogIn;
 using Flex.Desktop.Common.Logging;
+using IdentityModel.OidcClient;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -37,6 +40,24 @@ namespace Flex.Desktop.Common.Tests
             new ClefBatchFormatter().Format(new[] { "{\"a\":1}", "{\"b\":2}" }, output);
 
             Assert.Equal("{\"a\":1}" + Environment.NewLine + "{\"b\":2}" + Environment.NewLine, output.ToString());
+        }
+
+        [Fact]
+        public async Task FlexOidcClientOptions_SendsOidcClientLinesToRootLogger()
+        {
+            TestSupport.EnsureLogger();
+            int Failures() => Regex.Matches(TestSupport.ReadShared(TestSupport.LogFile), "Error loading discovery document").Count;
+            var before = Failures();
+            var client = new OidcClient(new FlexOidcClientOptions
+            {
+                Authority = Constants.AuthBasepoint,
+                ClientId = Constants.ClientId,
+                RedirectUri = "http://localhost/flex.revit",
+                Scope = "openid"
+            });
+
+            await Assert.ThrowsAnyAsync<Exception>(() => client.PrepareLoginAsync());
+            Assert.Equal(before + 1, Failures());
         }
     }
 }
