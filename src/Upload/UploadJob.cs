@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace Flex.Desktop.Common.Upload
@@ -127,12 +128,12 @@ namespace Flex.Desktop.Common.Upload
                 }
             }
 
-            foreach (var folder in Directory.EnumerateDirectories(RootDirectory, "*", SearchOption.AllDirectories))
+            foreach (var folder in Directory.EnumerateDirectories(RootDirectory, "*", SearchOption.AllDirectories).Reverse())
             {
                 try
                 {
                     // Directory.Delete without the recursive flag only removes empty folders,
-                    // which is why files are deleted first.
+                    // which is why files are deleted first and a folder's subfolders before it.
                     Directory.Delete(folder);
                 }
                 catch(Exception e)
