@@ -21,7 +21,7 @@ namespace Flex.Desktop.Common.Tests
         }
 
         [Fact]
-        public async Task GetFlexApi_SendsTheBearerTokenToTheApiBasepoint()
+        public async Task ApiClients_SendTheBearerTokenToTheConfiguredEndpoints()
         {
             var id = Guid.NewGuid();
             using (var server = new LocalServer(r => (200, "{\"TenantId\":\"" + id + "\"}")))
@@ -30,6 +30,7 @@ namespace Flex.Desktop.Common.Tests
 
                 Assert.Equal(id, tenant.TenantId);
                 Assert.Equal("GET /api/Tenants/" + id + " Bearer token-1", server.Requests.Single());
+                Assert.Equal(Constants.CommsApiEndpoint, FlexService.GetCommsApi("token-1").BaseUrl);
             }
         }
 
