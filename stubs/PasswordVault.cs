@@ -1,39 +1,78 @@
 /*
- * Stand-in for Windows.Security.Credentials, the Windows credential store, which Mono lacks. A
- * plain in-memory store shared by every vault of the process; nothing is written to disk.
+ * Stand-in for Windows.Security.Credentials, the Windows credential store, which Mono lacks. Keeps
+ * the credentials of the user in one file in the local application data folder, so that they
+ * outlive the process; each password is protected for the current user with ProtectedData.
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace Windows.Security.Credentials
 {
     public sealed class PasswordVault
     {
-        private static readonly Dictionary<string, PasswordCredential> store = new Dictionary<string, PasswordCredential>();
+        private static readonly object fileLock = new object();
+        private static readonly string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PasswordVault.dat");
 
         public void Add(PasswordCredential credential)
         {
-            lock (store)
-                store[Key(credential.Resource, credential.UserName)] = credential;
+            lock (fileLock)
+            {
+                var store = Read();
+                var password = ProtectedData.Protect(Encoding.UTF8.GetBytes(credential.Password), null, DataProtectionScope.CurrentUser);
+                store[Key(credential.Resource, credential.UserName)] = Convert.ToBase64String(password);
+                Write(store);
+            }
         }
 
         public PasswordCredential Retrieve(string resource, string userName)
         {
-            lock (store)
+            lock (fileLock)
             {
-                if (!store.TryGetValue(Key(resource, userName), out var credential))
+                if (!Read().TryGetValue(Key(resource, userName), out var protectedPassword))
                     throw new Exception("Element not found.");
-                return new PasswordCredential(credential.Resource, credential.UserName, credential.Password);
+                var password = ProtectedData.Unprotect(Convert.FromBase64String(protectedPassword), null, DataProtectionScope.CurrentUser);
+                return new PasswordCredential(resource, userName, Encoding.UTF8.GetString(password));
             }
         }
 
         public void Remove(PasswordCredential credential)
         {
-            lock (store)
-                store.Remove(Key(credential.Resource, credential.UserName));
+            lock (fileLock)
+            {
+                var store = Read();
+                if (store.Remove(Key(credential.Resource, credential.UserName)))
+                    Write(store);
+            }
         }
 
-        private static string Key(string resource, string userName) => resource + "\n" + userName;
+        // one line per credential: resource, user name and protected password, each in Base64
+        private static Dictionary<string, string> Read()
+        {
+            var store = new Dictionary<string, string>();
+            if (!File.Exists(file))
+                return store;
+            foreach (var line in File.ReadAllLines(file))
+            {
+                var split = line.LastIndexOf(' ');
+                if (split > 0)
+                    store[line.Substring(0, split)] = line.Substring(split + 1);
+            }
+            return store;
+        }
+
+        private static void Write(Dictionary<string, string> store)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllLines(file, store.Select(entry => entry.Key + " " + entry.Value));
+        }
+
+        private static string Key(string resource, string userName) => Encode(resource) + " " + Encode(userName);
+
+        private static string Encode(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
     }
 
     public sealed class PasswordCredential
@@ -53,7 +92,7 @@ namespace Windows.Security.Credentials
 
         public void RetrievePassword()
         {
-            // the in-memory store hands the password over with the credential
+            // Retrieve hands the password over with the credential
         }
     }
 }
