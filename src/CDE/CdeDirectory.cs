@@ -205,9 +205,13 @@ namespace Flex.Desktop.Common.CDE
             if (string.Equals(pathSegment, PathSegment, StringComparison.CurrentCultureIgnoreCase))
                 return;
 
-            // if the structure does not exist, just rename the segment
+            // if the structure does not exist, just rename the segment, numbered as below when a sibling has the name
             if (!Directory.Exists(PathFromRoot))
             {
+                GetNameAndCount(pathSegment, out var namePart, out var count);
+                count = count ?? 1;
+                while (Parent != null && Parent.Children.Any(c => !ReferenceEquals(c, this) && string.Equals(c.PathSegment, pathSegment, StringComparison.CurrentCultureIgnoreCase)))
+                    pathSegment = $"{namePart}({++count})";
                 PathSegment = pathSegment;
                 return;
             }
@@ -321,6 +325,9 @@ namespace Flex.Desktop.Common.CDE
                     //allocate file path (first try what is there)
                     var fullPath = Path.Combine(PathFromRoot, baseName);
                     
+                    // a file of another document keeps its name, this one takes "name(n).html"
+                    for (var i = 1; File.Exists(fullPath) && !string.Equals(existing?.FilePath, fullPath, StringComparison.InvariantCultureIgnoreCase); i++)
+                        fullPath = Path.Combine(PathFromRoot, $"{Path.GetFileNameWithoutExtension(baseName)}({i}).html");
                     if (existing != null && !string.Equals(existing.FilePath, fullPath, StringComparison.InvariantCultureIgnoreCase))
                     {
                         // the document should be moved to new location, original one must be deleted

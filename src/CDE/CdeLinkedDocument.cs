@@ -58,6 +58,8 @@ namespace Flex.Desktop.Common.CDE
         private string Serialize()
         {
             var serializer = JsonSerializer.CreateDefault();
+            // escapes < and > too, so no text of the document can close the script block it is written in
+            serializer.StringEscapeHandling = StringEscapeHandling.EscapeHtml;
             using (var sw = new StringWriter())
             {
                 serializer.Serialize(sw, this);

@@ -68,6 +68,11 @@ namespace Flex.Desktop.Common.Tests
             Assert.Equal("loose-1", loose.ExternalId);
             var other = root.GetOrCreateChild("loose-2", "Loose", CdeDirectoryType.ELEMENT_CONTAINER);
             Assert.Equal(("Loose(1)", "loose-2", CdeDirectoryType.ELEMENT_CONTAINER), (other.PathSegment, other.ExternalId, other.Metadata.DirectoryType));
+
+            var wall = root.GetOrCreateChild("wall-1", "Wall", CdeDirectoryType.ELEMENT_CONTAINER);
+            root.GetOrCreateChild("window-1", "Window", CdeDirectoryType.ELEMENT_CONTAINER);
+            Assert.Same(wall, root.GetOrCreateChild("wall-1", "Window", CdeDirectoryType.ELEMENT_CONTAINER));
+            Assert.Equal("Window(2)", wall.PathSegment);
         }
 
         [Fact]
@@ -99,13 +104,14 @@ namespace Flex.Desktop.Common.Tests
             var root = new CdeRoot(TestSupport.NewTempDir(), "model-1");
             var wall = root.GetOrCreateChild("wall-7", "Wall 7", CdeDirectoryType.ELEMENT_CONTAINER);
             root.Save();
-            var spec = new CdeLinkedDocument { Name = "Spec <A&B>", Description = "Fire rating", Link = "example.com/spec?a=1&b=2", ExternalElementId = "elsewhere" };
+            var spec = new CdeLinkedDocument { Name = "Spec <A&B>", Description = "Fire rating </script>", Link = "example.com/spec?a=1&b=2", ExternalElementId = "elsewhere" };
             var sheet = new CdeLinkedDocument { Name = "Sheet", Link = "https://example.com/sheet" };
+            var sheetCopy = new CdeLinkedDocument { Name = "Sheet", Link = "https://example.com/sheet-copy" };
 
-            wall.SetLinkedDocuments(new[] { spec, sheet, new CdeLinkedDocument() });
+            wall.SetLinkedDocuments(new[] { spec, sheet, sheetCopy, new CdeLinkedDocument() });
 
             var read = wall.GetLinkedDocuments().ToList();
-            Assert.Equal(2, read.Count);
+            Assert.Equal(3, read.Count);
             Assert.Equal(spec, read.Single(d => d.Id == spec.Id));
             Assert.Equal("wall-7", read.Single(d => d.Id == spec.Id).ExternalElementId);
             var html = File.ReadAllText(spec.FilePath);
