@@ -60,7 +60,7 @@ namespace Flex.Desktop.Common
                         continue;
                     }
 
-                    log.Debug("Redirecting assembly load of {args} loaded by {assembly}",
+                    log?.Debug("Redirecting assembly load of {args} loaded by {assembly}",
                         args.Name, 
                         args.RequestingAssembly == null ? "(unknown)" : args.RequestingAssembly.FullName
                     );
@@ -69,7 +69,7 @@ namespace Flex.Desktop.Common
             }
             catch (Exception ex)
             {
-                log.Error(ex, "Failed to load assembly {assembly}");
+                log?.Error(ex, "Failed to load assembly {assembly}", args.Name);
                 return null;
             }
             

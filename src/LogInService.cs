@@ -220,7 +220,7 @@ namespace Flex.Desktop.Common
                 }
                 else
                 {
-                    log.Error("Failed to sign out", result.Error);
+                    log.Error("Failed to sign out {reason}", result.Error);
                 }
 
             }
@@ -256,12 +256,24 @@ namespace Flex.Desktop.Common
             var timerInterval = (AccessTokenExpiration - DateTime.Now - TimeSpan.FromMinutes(5)).TotalMilliseconds;
             if (timerInterval <= 0)
                 timerInterval = 60 * 1000; // a minute from now to make sure that we don't have a negative interval
+            _refreshTimer?.Dispose(); // an earlier timer, e.g. of a previous sign-in, must not refresh too
             _refreshTimer = new System.Timers.Timer(timerInterval);
             _refreshTimer.Elapsed += async (sender, e) =>
             {
-                var success = await Refresh().ConfigureAwait(false);
-                _refreshTimer.Stop();
-                _refreshTimer.Dispose();
+                bool success;
+                try
+                {
+                    success = await Refresh().ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    // an exception must not leave this async void handler, it would end the host process
+                    log.Error(ex, "Token refresh exception");
+                    success = false;
+                }
+                var timer = (System.Timers.Timer)sender;
+                timer.Stop();
+                timer.Dispose();
                 if (IsLoggedIn && !success) 
                     await OnLoggedInStatusChangedAsync(new LoginServiceChangeEventArgs() { IsLoggedIn = false });
                 else
@@ -288,6 +300,7 @@ namespace Flex.Desktop.Common
                     AccessToken = result.AccessToken;
                     RefreshToken = result.RefreshToken;
                     AccessTokenExpiration = DateTime.Now + TimeSpan.FromSeconds(result.ExpiresIn);
+                    StoreRefreshToken();
                     await OnLoggedInStatusChangedAsync(new LoginServiceChangeEventArgs() { IsLoggedIn = IsLoggedIn });
                     log.Information("Token refreshed");
                     return true;
@@ -320,7 +333,7 @@ namespace Flex.Desktop.Common
             StoreRefreshToken();
             if (!File.Exists(usedPath))
             {
-                File.Create(usedPath);
+                File.Create(usedPath).Dispose();
             }
         }
 
@@ -328,7 +341,15 @@ namespace Flex.Desktop.Common
         {
             if (!File.Exists(profilePath))
                 return;
-            User = JsonConvert.DeserializeObject<ClaimsPrincipal>(File.ReadAllText(profilePath), jsonSettings);
+            try
+            {
+                User = JsonConvert.DeserializeObject<ClaimsPrincipal>(File.ReadAllText(profilePath), jsonSettings);
+            }
+            catch (Exception)
+            {
+                // an unreadable profile only means that nobody is signed in
+                return;
+            }
             RestoreRefreshToken();
         }
 

@@ -205,13 +205,15 @@ namespace Flex.Desktop.Common.CDE
             if (string.Equals(pathSegment, PathSegment, StringComparison.CurrentCultureIgnoreCase))
                 return;
 
-            // if the structure does not exist, just rename the segment, numbered as below when a sibling has the name
+            // a name that a sibling already has is numbered as below, also before the structure exists
+            GetNameAndCount(pathSegment, out var namePart, out var number);
+            number = number ?? 1;
+            while (Parent != null && Parent.Children.Any(c => !ReferenceEquals(c, this) && string.Equals(c.PathSegment, pathSegment, StringComparison.CurrentCultureIgnoreCase)))
+                pathSegment = $"{namePart}({++number})";
+
+            // if the structure does not exist, just rename the segment
             if (!Directory.Exists(PathFromRoot))
             {
-                GetNameAndCount(pathSegment, out var namePart, out var count);
-                count = count ?? 1;
-                while (Parent != null && Parent.Children.Any(c => !ReferenceEquals(c, this) && string.Equals(c.PathSegment, pathSegment, StringComparison.CurrentCultureIgnoreCase)))
-                    pathSegment = $"{namePart}({++count})";
                 PathSegment = pathSegment;
                 return;
             }

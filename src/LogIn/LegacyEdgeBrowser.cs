@@ -46,11 +46,10 @@ namespace Flex.Desktop.Common.LogIn
             }
             catch (Exception e)
             {
+                // Any failure while building the control goes on to the base class, which ends
+                // sign-in with its message instead of showing an empty window.
+                throw;
             }
-
-            // Any failure while building the control yields null, which the base class then places
-            // in its window as empty content.
-            return null;
         }
 
         private void Browser_NewWindowRequested(object sender, Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT.WebViewControlNewWindowRequestedEventArgs e)
