@@ -94,7 +94,7 @@ namespace Flex.Desktop.Common.CDE
             {
 
                 // Parent constructor will add it to collection
-                var cdedir = new CdeDirectory(dir.Split(Path.DirectorySeparatorChar).Last(), this);
+                new CdeDirectory(dir.Split(Path.DirectorySeparatorChar).Last(), this);
                 // no need to save, it is only deserialization
             }
         }
@@ -117,11 +117,11 @@ namespace Flex.Desktop.Common.CDE
         {
             var m = nameExp.Match(name); // this will never fail
             namePart = m.Groups["name"].Value;
-            var envelope = m.Groups["count"].Value;
-            if (string.IsNullOrWhiteSpace(envelope))
+            var countText = m.Groups["count"].Value;
+            if (string.IsNullOrWhiteSpace(countText))
                 count = null;
             else
-                count = int.Parse(envelope);
+                count = int.Parse(countText);
         }
 
         public CdeDirectory GetOrCreateChild(string externalId, string name, CdeDirectoryType type)
@@ -270,11 +270,10 @@ namespace Flex.Desktop.Common.CDE
                 var node = stack.Pop();
                 if (node != null)
                 {
-                    var n = node;
-                    if (string.Equals(n.ExternalId, id, StringComparison.Ordinal))
-                        return n;
-                    if (n.ChildrenProtected.Count > 0)
-                        n.ChildrenProtected.ForEach(nn => stack.Push(nn));
+                    if (string.Equals(node.ExternalId, id, StringComparison.Ordinal))
+                        return node;
+                    if (node.ChildrenProtected.Count > 0)
+                        node.ChildrenProtected.ForEach(n => stack.Push(n));
                 }
             }
 
@@ -299,8 +298,8 @@ namespace Flex.Desktop.Common.CDE
             var newIds = new HashSet<string>(docs.Select(d => d.Id));
 
             var docsLocal = GetLinkedDocuments().ToList();
-            var newDocs = docsLocal.Where(e => !newIds.Contains(e.Id) && !string.IsNullOrWhiteSpace(e.FilePath)).ToList();
-            foreach (var d in newDocs)
+            var removedDocs = docsLocal.Where(e => !newIds.Contains(e.Id) && !string.IsNullOrWhiteSpace(e.FilePath)).ToList();
+            foreach (var d in removedDocs)
             {
                 if (File.Exists(d.FilePath))
                     File.Delete(d.FilePath);
