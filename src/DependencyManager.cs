@@ -40,7 +40,7 @@ namespace Flex.Desktop.Common
                 var files = new List<FileInfo>();
                 foreach (var folder in AssemblyFolders)
                 {
-                    files.AddRange(new DirectoryInfo(folder).GetFiles("*.*", SearchOption.AllDirectories).Where(V => V.Name.Contains(requestedAssembly.Name)));
+                    files.AddRange(new DirectoryInfo(folder).GetFiles("*.*", SearchOption.AllDirectories).Where(f => f.Name.Contains(requestedAssembly.Name)));
                 }
                 foreach (var file in files)
                 {
@@ -49,13 +49,13 @@ namespace Flex.Desktop.Common
                         continue;
                     }
 
-                    var loadedAssembly = AssemblyName.GetAssemblyName(file.FullName);
-                    if (loadedAssembly.FullName.Split(',').ElementAt(0) != args.Name.Split(',').ElementAt(0))
+                    var fileAssemblyName = AssemblyName.GetAssemblyName(file.FullName);
+                    if (fileAssemblyName.FullName.Split(',').ElementAt(0) != args.Name.Split(',').ElementAt(0))
                     {
                         //if names don't match then skip
                         continue;
                     }
-                    if (loadedAssembly.Version < requestedAssembly.Version)
+                    if (fileAssemblyName.Version < requestedAssembly.Version)
                     {
                         continue;
                     }

@@ -15,7 +15,7 @@ namespace Flex.Desktop.Common.Logging
     {
         public void Enrich(LogEvent logEvent, ILogEventPropertyFactory propertyFactory)
         {
-            logEvent.AddPropertyIfAbsent(propertyFactory.CreateProperty("ClientId", "flex.revit"));
+            logEvent.AddPropertyIfAbsent(propertyFactory.CreateProperty("ClientId", Constants.ClientId));
             logEvent.AddPropertyIfAbsent(propertyFactory.CreateProperty("V", VersionString));
             logEvent.AddPropertyIfAbsent(propertyFactory.CreateProperty("R", RevitVersionString));
             if (LogInService.IsLoggedIn)
