@@ -99,11 +99,9 @@ namespace Flex.Desktop.Common
 
                 log = Constants.RootLogger.ForContext(typeof(LogInService));
 
-                var flexAuthBasepoint = Constants.AuthBasepoint;
-                
                 _oidcClient = new OidcClient(new FlexOidcClientOptions()
                 {
-                    Authority = flexAuthBasepoint,
+                    Authority = Constants.AuthBasepoint,
                     ClientId = Constants.ClientId,
                     RedirectUri = "http://localhost/flex.revit",
                     PostLogoutRedirectUri = "http://localhost/flex.revit",

@@ -27,7 +27,6 @@ namespace Flex.Desktop.Common.LogIn
             {
                 var url = options.StartUrl;
                 var endUrl = options.EndUrl;
-                var uri = new System.Uri(options.StartUrl);
                 _browser = new WebView { Source = new Uri(url) };
 
                 _browser.NavigationStarting += (sender, args) =>
