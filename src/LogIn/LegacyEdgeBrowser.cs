@@ -23,32 +23,23 @@ namespace Flex.Desktop.Common.LogIn
         public override HwndHost CreateBrowser(IdentityModel.OidcClient.Browser.BrowserOptions options,
             Action<string> navigationCompleted, CancellationToken cancellationToken = default(CancellationToken))
         {
-            try
+            var url = options.StartUrl;
+            var endUrl = options.EndUrl;
+            _browser = new WebView { Source = new Uri(url) };
+
+            _browser.NavigationStarting += (sender, args) =>
             {
-                var url = options.StartUrl;
-                var endUrl = options.EndUrl;
-                _browser = new WebView { Source = new Uri(url) };
+                // Same end check as the other browser: a case-insensitive prefix match on
+                // EndUrl that passes the whole redirect URL.
+                if (args.Uri.AbsoluteUri.StartsWith(endUrl, StringComparison.OrdinalIgnoreCase))
+                    navigationCompleted.Invoke(args.Uri.AbsoluteUri);
+            };
 
-                _browser.NavigationStarting += (sender, args) =>
-                {
-                    // Same end check as the other browser: a case-insensitive prefix match on
-                    // EndUrl that passes the whole redirect URL.
-                    if (args.Uri.AbsoluteUri.StartsWith(endUrl, StringComparison.OrdinalIgnoreCase))
-                        navigationCompleted.Invoke(args.Uri.AbsoluteUri);
-                };
+            _browser.NewWindowRequested += Browser_NewWindowRequested;
 
-                _browser.NewWindowRequested += Browser_NewWindowRequested;
+            _browser.LongRunningScriptDetected += WebView_LongRunningScriptDetected;
 
-                _browser.LongRunningScriptDetected += WebView_LongRunningScriptDetected;
-
-                return _browser;
-            }
-            catch (Exception e)
-            {
-                // Any failure while building the control goes on to the base class, which ends
-                // sign-in with its message instead of showing an empty window.
-                throw;
-            }
+            return _browser;
         }
 
         private void Browser_NewWindowRequested(object sender, Microsoft.Toolkit.Win32.UI.Controls.Interop.WinRT.WebViewControlNewWindowRequestedEventArgs e)
